@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
 using NAudio.Wave;
 using Xunit;
@@ -35,7 +34,7 @@ namespace VELRARIO.Tests
         }
 
         [Fact]
-        public void OutdoorsPlaysForItsDurationAndRecordsTheWind()
+        public async Task OutdoorsPlaysForItsDurationAndRecordsTheWind()
         {
             Stopwatch clock = Stopwatch.StartNew();
             using Process process = Start();
@@ -55,7 +54,7 @@ namespace VELRARIO.Tests
             });
             bool exited = process.WaitForExit(TimeSpan.FromSeconds(90));
             if (!exited) process.Kill();
-            reading.Wait();
+            await reading;
 
             Assert.True(exited, "the scene did not end within 90 s");
             Assert.True(clock.Elapsed.TotalSeconds >= 35, $"the scene ended after {clock.Elapsed.TotalSeconds} s");
@@ -78,17 +77,17 @@ namespace VELRARIO.Tests
         }
 
         [Fact]
-        public void TemplateDrawsBlackFramesUntilKilled()
+        public async Task TemplateDrawsBlackFramesUntilKilled()
         {
             using Process process = Start("SceneTemplate");
             Task<string> output = process.StandardOutput.ReadToEndAsync();
-            Thread.Sleep(2000);
+            await Task.Delay(2000);
             Assert.False(process.HasExited);
             process.Kill();
 
             // Every pixel is a black cell, with one color escape at the start of each row.
             string blackFrame = string.Join("\n", Enumerable.Repeat("\x1b[48;2;0;0;0m" + new string(' ', 450), 110));
-            string[] frames = output.Result.Split(FrameStart);
+            string[] frames = (await output).Split(FrameStart);
             Assert.True(frames.Length > 3, $"{frames.Length - 1} frames drawn");
             Assert.All(frames[1..^1], frame => Assert.Equal(blackFrame, frame));
         }

@@ -100,11 +100,8 @@ namespace VELRARIO
             {
                 double x = Random.NextDouble() * totalWidth;
                 double groundHeight = GetGroundHeight(x);
-                double skyTop = 110 * 0.65;
-                // Plants are placed between 5 units above the ground and about 10 units below the
-                // sky line. For example, with ground at 90 and the sky line at 71.5, y falls
-                // between 85 and 76.5, so plants can float above the terrain.
-                double y = groundHeight - 5 - Random.NextDouble() * (groundHeight - skyTop - 10);
+                // Plants are rooted on the ground line, so their stems grow from the soil.
+                double y = groundHeight;
                 // Random.Next(2) gives only types 0 and 1. These are the only types the Plant
                 // constructor gives a height and colors.
                 Plants.Add(new Plant(x, y, Random.Next(2)));

@@ -42,6 +42,7 @@ namespace VELRARIO.Tests
             var colors = new HashSet<string>();
             int frames = 0;
             string lastLine = "";
+            var firstLines = new List<string>();
             Task reading = Task.Run(() =>
             {
                 string? line;
@@ -50,6 +51,7 @@ namespace VELRARIO.Tests
                     frames += line.Split(FrameStart).Length - 1;
                     foreach (Match color in Regex.Matches(line, @"\x1b\[48;2;\d+;\d+;\d+m")) colors.Add(color.Value);
                     lastLine = line;
+                    if (firstLines.Count < 110) firstLines.Add(line);
                 }
             });
             bool exited = process.WaitForExit(TimeSpan.FromSeconds(90));
@@ -65,6 +67,15 @@ namespace VELRARIO.Tests
             {
                 Assert.Contains($"\x1b[48;2;{color}m", colors);
             }
+            // In the first frame, plant stems stand on the ground's top row, (101, 67, 33).
+            string[][] rows = string.Join("\n", firstLines).Split(FrameStart)[1].Split('\n').Select(row =>
+            {
+                string color = "";
+                return Regex.Matches(row, @"(?:\x1b\[48;2;([\d;]+)m)* ").Select(cell => cell.Groups[1].Success ? color = cell.Groups[1].Value : color).ToArray();
+            }).ToArray();
+            int rooted = Enumerable.Range(0, 109).Sum(y => Enumerable.Range(0, 450).Count(x =>
+                rows[y + 1][x] == "101;67;33" && (rows[y][x] == "50;200;50" || rows[y][x] == "100;150;50")));
+            Assert.True(rooted >= 20, $"{rooted} stem pixels stand on the ground");
 
             using var wav = new WaveFileReader(Path.Combine(process.StartInfo.WorkingDirectory, "waveout.wav"));
             Assert.Equal(new WaveFormat(44100, 16, 1), wav.WaveFormat);

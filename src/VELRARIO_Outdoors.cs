@@ -344,9 +344,9 @@ namespace VELRARIO
                 // Fireflies wrap around the screen edges on both axes instead of bouncing.
                 if (f.X < 0) f.X = 450;
                 if (f.X > 450) f.X = 0;
-                if (f.Y < 0) f.Y = (float)110 * 0.6;
-                if (f.Y > (float)110 * 0.6) f.Y = 0;
-                f.GlowPhase += (double)SceneControl.DeltaTime * 3;
+                if (f.Y < 0) f.Y = 110 * 0.6;
+                if (f.Y > 110 * 0.6) f.Y = 0;
+                f.GlowPhase += SceneControl.DeltaTime * 3;
                 double glowIntensity = (Math.Sin(f.GlowPhase) + 1) * 0.5;
                 int x = (int)f.X;
                 int y = (int)f.Y;
@@ -356,7 +356,7 @@ namespace VELRARIO
                 double depth = 1 - (f.Z / 100);
                 if (x >= 0 && x < 450 && y >= 0 && y < 110 && glowIntensity > 0.3)
                 {
-                    byte intensity = (byte)((double)255 * glowIntensity * depth);
+                    byte intensity = (byte)(255 * glowIntensity * depth);
                     Framebuffer.SetPixel(x, y, new Color32(intensity, intensity, 100));
                 }
             }
@@ -395,7 +395,7 @@ namespace VELRARIO
             double viewRight = CameraOffset + 450 + 200;
             foreach (var bird in Birds)
             {
-                bird.X += bird.VX * (double)SceneControl.DeltaTime;
+                bird.X += bird.VX * SceneControl.DeltaTime;
                 bool shouldRecycle = false;
                 if (bird.Direction == 0)
                 {

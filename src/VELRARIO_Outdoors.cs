@@ -114,8 +114,8 @@ namespace VELRARIO
                 double speed = 2  + Random.NextDouble() * 13;
                 Clouds.Add(new Cloud(x, y, width, height, speed));
             }
-            int flyingBirds = 10;
-            for (int i = 0; i < flyingBirds; i++)
+            int rightFlyingBirds = 10;
+            for (int i = 0; i < rightFlyingBirds; i++)
             {
                 // Right-flying birds start up to one world width off the left edge and move right
                 // into view.
@@ -124,7 +124,7 @@ namespace VELRARIO
                 double speed = 50 + (Random.NextDouble() * PANNING_SPEED);
                 Birds.Add(new Bird(x, y, speed, 0)); // Direction 0: Right
             }
-            int leftFlyingBirds = BIRD_COUNT - flyingBirds;
+            int leftFlyingBirds = BIRD_COUNT - rightFlyingBirds;
             for (int i = 0; i < leftFlyingBirds; i++)
             {
                 // Left-flying birds start anywhere from 0 to 4200 units, so some only come into

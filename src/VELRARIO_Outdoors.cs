@@ -456,10 +456,22 @@ namespace VELRARIO
                 }
                 else // M shape
                 {
-                    int wingRight1 = centerX - 1;
-                    int wingRight2 = centerX - 2;
+                    int wingLeft1 = centerX - 1;
+                    int wingLeft2 = centerX - 2;
                     int wingY1 = centerY - i + (int)wingFlap;
                     int wingY2 = centerY - i + (int)(wingFlap * 0.7);
+
+                    if (wingLeft1 >= 0 && wingLeft1 < 450 && wingY1 >= 0 && wingY1 < 110 * 0.65)
+                    {
+                        Framebuffer.SetPixel(wingLeft1, wingY1, bird.Color);
+                    }
+                    if (wingLeft2 >= 0 && wingLeft2 < 450 && wingY2 >= 0 && wingY2 < 110 * 0.65)
+                    {
+                        Framebuffer.SetPixel(wingLeft2, wingY2, bird.Color);
+                    }
+
+                    int wingRight1 = centerX + 1;
+                    int wingRight2 = centerX + 2;
 
                     if (wingRight1 >= 0 && wingRight1 < 450 && wingY1 >= 0 && wingY1 < 110 * 0.65)
                     {
@@ -468,20 +480,6 @@ namespace VELRARIO
                     if (wingRight2 >= 0 && wingRight2 < 450 && wingY2 >= 0 && wingY2 < 110 * 0.65)
                     {
                         Framebuffer.SetPixel(wingRight2, wingY2, bird.Color);
-                    }
-
-                    int wingLeft1 = centerX + 1;
-                    int wingLeft2 = centerX + 2;
-                    int wingY3 = centerY - i + (int)wingFlap;
-                    int wingY4 = centerY - i + (int)(wingFlap * 0.7);
-
-                    if (wingLeft1 >= 0 && wingLeft1 < 450 && wingY3 >= 0 && wingY3 < 110 * 0.65)
-                    {
-                        Framebuffer.SetPixel(wingLeft1, wingY3, bird.Color);
-                    }
-                    if (wingLeft2 >= 0 && wingLeft2 < 450 && wingY4 >= 0 && wingY4 < 110 * 0.65)
-                    {
-                        Framebuffer.SetPixel(wingLeft2, wingY4, bird.Color);
                     }
                 }
             }

@@ -59,8 +59,8 @@ namespace VELRARIO
             {
                 Fireflies.Add(new Firefly
                 {
-                    X = Random.NextDouble() * 450,
-                    Y = Random.NextDouble() * (110 * 0.6),
+                    X = Random.NextDouble() * Framebuffer.Width,
+                    Y = Random.NextDouble() * (Framebuffer.Height * 0.6),
                     Z = Random.NextDouble() * 50,
                     GlowPhase = Random.NextDouble() * Math.PI * 2,
                     WanderPhase = Random.NextDouble() * Math.PI * 2
@@ -94,7 +94,7 @@ namespace VELRARIO
             // Objects are spread over the first screen plus 1050 more units. At 30 units per
             // second the camera covers 35 × 30 = 1050 units over the scene, so the spread covers
             // everything the view passes.
-            double totalWidth = 450 + worldWidth;
+            double totalWidth = Framebuffer.Width + worldWidth;
             for (int i = 0; i < PLANT_COUNT; i++)
             {
                 double x = Random.NextDouble() * totalWidth;
@@ -158,9 +158,9 @@ namespace VELRARIO
         private static void DrawSky()
         {
             Color32 skyColor = new Color32(135, 206, 255);
-            for (int y = 0; y < 110 * 0.65; y++)
+            for (int y = 0; y < Framebuffer.Height * 0.65; y++)
             {
-                for (int x = 0; x < 450; x++)
+                for (int x = 0; x < Framebuffer.Width; x++)
                 {
                     Framebuffer.SetPixel(x, y, skyColor);
                 }
@@ -171,7 +171,7 @@ namespace VELRARIO
         {
             // Skips the sun once it is more than 20 pixels past either screen edge. Pixels are
             // still clipped one by one below.
-            if (SunX < -SunRadius - 20 || SunX > 450 + SunRadius + 20) return;
+            if (SunX < -SunRadius - 20 || SunX > Framebuffer.Width + SunRadius + 20) return;
             int centerX = (int)SunX;
             int centerY = (int)SunY;
             double glowRadius = SunRadius * 1.4;
@@ -180,7 +180,7 @@ namespace VELRARIO
                 for (int x = (int)(centerX - glowRadius); x <= (int)(centerX + glowRadius); x++)
                 {
                     double distance = Math.Sqrt((x - centerX) * (x - centerX) + (y - centerY) * (y - centerY));
-                    if (x >= 0 && x < 450 && y >= 0 && y < 110 * 0.65)
+                    if (x >= 0 && x < Framebuffer.Width && y >= 0 && y < Framebuffer.Height * 0.65)
                     {
                         if (distance <= SunRadius)
                         {
@@ -212,7 +212,7 @@ namespace VELRARIO
                 double cloudScreenX = cloud.X - CameraOffset;
                 // Only clouds within 200 pixels of the view move. Clouds still waiting ahead stay
                 // put in world space until the camera reaches them, so they appear on schedule.
-                if (cloudScreenX >= -cloud.Width - 200 && cloudScreenX <= 450 + 200)
+                if (cloudScreenX >= -cloud.Width - 200 && cloudScreenX <= Framebuffer.Width + 200)
                 {
                     cloud.X -= SceneControl.DeltaTime * cloud.Speed;
                     DrawCloud(cloud);
@@ -234,7 +234,7 @@ namespace VELRARIO
                     for (int x = (int)(blobX - blob.Radius); x <= (int)(blobX + blob.Radius); x++)
                     {
                         double distance = Math.Sqrt(((x - blobX) * (x - blobX)) + ((y - blobY) * (y - blobY)));
-                        if (distance <= blob.Radius && x >= 0 && x < 450 && y >= 0 && y < 110 * 0.65)
+                        if (distance <= blob.Radius && x >= 0 && x < Framebuffer.Width && y >= 0 && y < Framebuffer.Height * 0.65)
                         {
                             Color32 cloudColor;
                             if (distance < blob.Radius * 0.3) cloudColor = new Color32(255, 255, 255);
@@ -261,7 +261,7 @@ namespace VELRARIO
             // +7 it is 2.4. Height / MaxHeight is always 1 here.
             double sway = Math.Sin(plant.SwayPhase + SceneControl.ElapsedTime * 2 + WindPhase) * ((WindStrength * 0.2) + 1) * (plant.Height / plant.MaxHeight);
             double screenX = plant.X - CameraOffset;
-            if (screenX < -10 || screenX > 450 + 10) return;
+            if (screenX < -10 || screenX > Framebuffer.Width + 10) return;
             for (int h = 0; h < plant.Height; h++)
             {
                 // The offset grows with the square of the height fraction, so the stem bends near
@@ -269,7 +269,7 @@ namespace VELRARIO
                 double hOffset = sway * (h / plant.Height) * (h / plant.Height);
                 int pixelX = (int)(screenX + hOffset);
                 int pixelY = (int)(plant.Y - h);
-                if (pixelX >= 0 && pixelX < 450 && pixelY >= 0 && pixelY < 110)
+                if (pixelX >= 0 && pixelX < Framebuffer.Width && pixelY >= 0 && pixelY < Framebuffer.Height)
                 {
                     Framebuffer.SetPixel(pixelX, pixelY, plant.StemColor);
                 }
@@ -286,12 +286,12 @@ namespace VELRARIO
                     double a = (j * Math.PI * 2 / 5) + SceneControl.ElapsedTime * 0.5;
                     int px = flowerX + (int)(Math.Cos(a) * 3);
                     int py = flowerY + (int)(Math.Sin(a) * 3);
-                    if (px >= 0 && px < 450 && py >= 0 && py < 110)
+                    if (px >= 0 && px < Framebuffer.Width && py >= 0 && py < Framebuffer.Height)
                     {
                         Framebuffer.SetPixel(px, py, plant.FlowerColor);
                     }
                 }
-                if (flowerX >= 0 && flowerX < 450 && flowerY >= 0 && flowerY < 110)
+                if (flowerX >= 0 && flowerX < Framebuffer.Width && flowerY >= 0 && flowerY < Framebuffer.Height)
                 {
                     Framebuffer.SetPixel(flowerX, flowerY, new Color32(255, 200, 0));
                 }
@@ -310,7 +310,7 @@ namespace VELRARIO
                 p.Y += p.VY * SceneControl.DeltaTime * 10;
                 int x = (int)p.X;
                 int y = (int)p.Y;
-                if (x >= 0 && x < 450 && y >= 0 && y < 110)
+                if (x >= 0 && x < Framebuffer.Width && y >= 0 && y < Framebuffer.Height)
                 {
                     // Alpha goes from 1 down to 0 over MaxLife, which darkens the color toward
                     // black rather than blending it with the background.
@@ -318,7 +318,7 @@ namespace VELRARIO
                     Color32 color = new Color32((byte)(p.Color.r * alpha), (byte)(p.Color.g * alpha), (byte)(p.Color.b * alpha));
                     Framebuffer.SetPixel(x, y, color);
                 }
-                if (p.Life > p.MaxLife || y > 110)
+                if (p.Life > p.MaxLife || y > Framebuffer.Height)
                 {
                     toRemove.Add(p);
                 }
@@ -341,10 +341,10 @@ namespace VELRARIO
                 f.Y += f.VY * SceneControl.DeltaTime;
                 f.Z += f.VZ * SceneControl.DeltaTime;
                 // Fireflies wrap around the screen edges on both axes instead of bouncing.
-                if (f.X < 0) f.X = 450;
-                if (f.X > 450) f.X = 0;
-                if (f.Y < 0) f.Y = 110 * 0.6;
-                if (f.Y > 110 * 0.6) f.Y = 0;
+                if (f.X < 0) f.X = Framebuffer.Width;
+                if (f.X > Framebuffer.Width) f.X = 0;
+                if (f.Y < 0) f.Y = Framebuffer.Height * 0.6;
+                if (f.Y > Framebuffer.Height * 0.6) f.Y = 0;
                 f.GlowPhase += SceneControl.DeltaTime * 3;
                 double glowIntensity = (Math.Sin(f.GlowPhase) + 1) * 0.5;
                 int x = (int)f.X;
@@ -353,7 +353,7 @@ namespace VELRARIO
                 // percent. Fireflies are hidden when their glow is at 0.3 or below, which makes
                 // them blink.
                 double depth = 1 - (f.Z / 100);
-                if (x >= 0 && x < 450 && y >= 0 && y < 110 && glowIntensity > 0.3)
+                if (x >= 0 && x < Framebuffer.Width && y >= 0 && y < Framebuffer.Height && glowIntensity > 0.3)
                 {
                     byte intensity = (byte)(255 * glowIntensity * depth);
                     Framebuffer.SetPixel(x, y, new Color32(intensity, intensity, 100));
@@ -391,7 +391,7 @@ namespace VELRARIO
             // direction. They are removed and never replaced, so the flock thins out over the
             // scene.
             double viewLeft = CameraOffset - 200;
-            double viewRight = CameraOffset + 450 + 200;
+            double viewRight = CameraOffset + Framebuffer.Width + 200;
             foreach (var bird in Birds)
             {
                 bird.X += bird.VX * SceneControl.DeltaTime;
@@ -417,7 +417,7 @@ namespace VELRARIO
         private static void DrawBird(Bird bird)
         {
             double screenX = bird.X - CameraOffset;
-            if (screenX < -50 || screenX > 450 + 50) return;
+            if (screenX < -50 || screenX > Framebuffer.Width + 50) return;
             int centerX = (int)screenX;
             int centerY = (int)bird.Y;
 
@@ -431,7 +431,7 @@ namespace VELRARIO
                 int bodyX = centerX;
                 int bodyY = centerY - i;
 
-                if (bodyX >= 0 && bodyX < 450 && bodyY >= 0 && bodyY < 110 * 0.65)
+                if (bodyX >= 0 && bodyX < Framebuffer.Width && bodyY >= 0 && bodyY < Framebuffer.Height * 0.65)
                 {
                     Framebuffer.SetPixel(bodyX, bodyY, bird.Color);
                 }
@@ -445,11 +445,11 @@ namespace VELRARIO
                     // relative to each body pixel.
                     int wingY = centerY - i + (int)wingFlap;
 
-                    if (wingRight >= 0 && wingRight < 450 && wingY >= 0 && wingY < 110 * 0.65)
+                    if (wingRight >= 0 && wingRight < Framebuffer.Width && wingY >= 0 && wingY < Framebuffer.Height * 0.65)
                     {
                         Framebuffer.SetPixel(wingRight, wingY, bird.Color);
                     }
-                    if (wingLeft >= 0 && wingLeft < 450 && wingY >= 0 && wingY < 110 * 0.65)
+                    if (wingLeft >= 0 && wingLeft < Framebuffer.Width && wingY >= 0 && wingY < Framebuffer.Height * 0.65)
                     {
                         Framebuffer.SetPixel(wingLeft, wingY, bird.Color);
                     }
@@ -461,11 +461,11 @@ namespace VELRARIO
                     int wingY1 = centerY - i + (int)wingFlap;
                     int wingY2 = centerY - i + (int)(wingFlap * 0.7);
 
-                    if (wingLeft1 >= 0 && wingLeft1 < 450 && wingY1 >= 0 && wingY1 < 110 * 0.65)
+                    if (wingLeft1 >= 0 && wingLeft1 < Framebuffer.Width && wingY1 >= 0 && wingY1 < Framebuffer.Height * 0.65)
                     {
                         Framebuffer.SetPixel(wingLeft1, wingY1, bird.Color);
                     }
-                    if (wingLeft2 >= 0 && wingLeft2 < 450 && wingY2 >= 0 && wingY2 < 110 * 0.65)
+                    if (wingLeft2 >= 0 && wingLeft2 < Framebuffer.Width && wingY2 >= 0 && wingY2 < Framebuffer.Height * 0.65)
                     {
                         Framebuffer.SetPixel(wingLeft2, wingY2, bird.Color);
                     }
@@ -473,11 +473,11 @@ namespace VELRARIO
                     int wingRight1 = centerX + 1;
                     int wingRight2 = centerX + 2;
 
-                    if (wingRight1 >= 0 && wingRight1 < 450 && wingY1 >= 0 && wingY1 < 110 * 0.65)
+                    if (wingRight1 >= 0 && wingRight1 < Framebuffer.Width && wingY1 >= 0 && wingY1 < Framebuffer.Height * 0.65)
                     {
                         Framebuffer.SetPixel(wingRight1, wingY1, bird.Color);
                     }
-                    if (wingRight2 >= 0 && wingRight2 < 450 && wingY2 >= 0 && wingY2 < 110 * 0.65)
+                    if (wingRight2 >= 0 && wingRight2 < Framebuffer.Width && wingY2 >= 0 && wingY2 < Framebuffer.Height * 0.65)
                     {
                         Framebuffer.SetPixel(wingRight2, wingY2, bird.Color);
                     }
@@ -487,10 +487,10 @@ namespace VELRARIO
 
         private static void DrawGround()
         {
-            for (int x = 0; x < 450; x++)
+            for (int x = 0; x < Framebuffer.Width; x++)
             {
                 int groundY = (int)GetGroundHeight(x + CameraOffset);
-                for (int y = groundY; y < 110; y++)
+                for (int y = groundY; y < Framebuffer.Height; y++)
                 {
                     // Earth darkens with depth. At 20 rows below the surface the color is (71, 47,
                     // 23). The deepest visible row is about 35 rows down, where blue falls to

@@ -66,9 +66,9 @@ namespace VELRARIO
                     WanderPhase = Random.NextDouble() * Math.PI * 2
                 });
             }
-            // This loop never returns by itself. The frame control is expected to end the scene,
-            // presumably by polling CheckForExit. The draw order matters because later calls paint
-            // over earlier ones.
+            // This loop never returns by itself: SceneControl.EndFrame ends the scene once
+            // CheckForExit returns true. The draw order matters because later calls paint over
+            // earlier ones.
             while (true)
             {
                 SceneControl.StartFrame();

@@ -98,9 +98,8 @@ namespace VELRARIO
             for (int i = 0; i < PLANT_COUNT; i++)
             {
                 double x = Random.NextDouble() * totalWidth;
-                double groundHeight = GetGroundHeight(x);
                 // Plants are rooted on the ground line, so their stems grow from the soil.
-                double y = groundHeight;
+                double y = GetGroundHeight(x);
                 // Random.Next(2) gives only types 0 and 1. These are the only types the Plant
                 // constructor gives a height and colors.
                 Plants.Add(new Plant(x, y, Random.Next(2)));
